@@ -111,15 +111,22 @@ namespace DeleteEveryone
                     }
 
                     fileSecurity = info.GetAccessControl(AccessControlSections.All);
+                    bool c = false;
                     foreach (FileSystemAccessRule de in fileSecurity.GetAccessRules(true, true, typeof(NTAccount)))
                     {
-                        // Success needs one rule for the account without any Write bit; any other
-                        // rule for the account still holding Write does not stop the true result.
+                        // Success needs no Allow rule for the account to hold any Write bit, so
+                        // c turns true while one still does.
                         if (de.IdentityReference.Value.CompareTo(ntAccount.ToString()) == 0
-                            && ((de.FileSystemRights & FileSystemRights.Write) == 0))
+                            && de.AccessControlType == AccessControlType.Allow
+                            && ((de.FileSystemRights & FileSystemRights.Write) != 0))
                         {
-                            return true;
+                            c = true;
                         }
+                    }
+
+                    if (c == false)
+                    {
+                        return true;
                     }
 
                     // The loop runs at most 5 passes and returns false if no pass confirms the

@@ -56,18 +56,18 @@ namespace DeleteEveryone.Tests
         }
 
         /// <summary>
-        /// Only Write goes and Read stays; with no rule for Everyone there is nothing to confirm.
+        /// Only Write goes and Read stays; where Write was all Everyone had, no rule is left.
         /// </summary>
         [Fact]
         public void DeleteEveryoneWriteKeepsEveryonesOtherRights()
         {
             string path = Make("file", false, "666");
-            string withoutEveryone = Make("private", false, "660");
+            string writeOnly = Make("writeOnly", false, "662");
 
             Assert.True(everyone.DeleteEveryoneWrite(path));
             Assert.Equal("664", Mode(path));
-            Assert.False(everyone.DeleteEveryoneWrite(withoutEveryone));
-            Assert.Equal("660", Mode(withoutEveryone));
+            Assert.True(everyone.DeleteEveryoneWrite(writeOnly));
+            Assert.Equal("660", Mode(writeOnly));
         }
 
         /// <summary>
