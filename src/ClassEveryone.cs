@@ -22,7 +22,7 @@ namespace DeleteEveryone
                 bool c = false;
                 SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                 NTAccount ntAccount = sid.Translate(typeof(NTAccount)) as NTAccount;
-                int deadloc = 0;
+                int deadlock = 0;
                 DirectorySecurity dirSecurity = Directory.GetAccessControl(fullPath);
 
                 do
@@ -60,9 +60,9 @@ namespace DeleteEveryone
                         if (de1.IdentityReference.Value.CompareTo(ntAccount.ToString()) == 0)
                         {
                             c = true;
-                            // deadloc counts each leftover matching rule, not each pass, so
+                            // deadlock counts each leftover matching rule, not each pass, so
                             // several leftovers in one pass can reach 5 sooner.
-                            if (++deadloc == 5)
+                            if (++deadlock == 5)
                             {
                                 return false;
                             }
