@@ -55,9 +55,9 @@ namespace DeleteEveryone
                     // A fresh read checks the result, since writing can leave rules behind; c
                     // stays true while any matching rule remains.
                     dirSecurity = Directory.GetAccessControl(fullPath);
-                    foreach (FileSystemAccessRule de1 in dirSecurity.GetAccessRules(true, true, typeof(NTAccount)))
+                    foreach (FileSystemAccessRule de in dirSecurity.GetAccessRules(true, true, typeof(NTAccount)))
                     {
-                        if (de1.IdentityReference.Value.CompareTo(ntAccount.ToString()) == 0)
+                        if (de.IdentityReference.Value.CompareTo(ntAccount.ToString()) == 0)
                         {
                             c = true;
                             // deadlock counts each leftover matching rule, not each pass, so
