@@ -171,10 +171,10 @@ namespace DeleteEveryone
                             // subfolders and files.
                             FileSystemAccessRule rule =
                                 new FileSystemAccessRule(ntAccount, FileSystemRights.Write, inheritanceFlags, PropagationFlags.None, AccessControlType.Allow);
-                            bool bco;
+                            bool modified;
                             // With AccessControlModification.Add, the rights are merged into a
                             // matching Allow rule where there is one.
-                            dirSecurity.ModifyAccessRule(AccessControlModification.Add, rule, out bco);
+                            dirSecurity.ModifyAccessRule(AccessControlModification.Add, rule, out modified);
                             info.SetAccessControl(dirSecurity);
                         }
                     }
