@@ -19,7 +19,7 @@ namespace DeleteEveryone
         {
             try
             {
-                bool c = false;
+                bool remains = false;
                 SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                 NTAccount ntAccount = sid.Translate(typeof(NTAccount)) as NTAccount;
                 int deadlock = 0;
@@ -28,7 +28,7 @@ namespace DeleteEveryone
                 do
                 {
                     dirSecurity = Directory.GetAccessControl(fullPath);
-                    c = false;
+                    remains = false;
                     foreach (FileSystemAccessRule de in dirSecurity.GetAccessRules(true, true, typeof(NTAccount)))
                     {
                         // Matching compares the translated account name, so it depends on the name
@@ -52,14 +52,14 @@ namespace DeleteEveryone
                         }
                     }
 
-                    // A fresh read checks the result, since writing can leave rules behind; c
-                    // stays true while any matching rule remains.
+                    // A fresh read checks the result, since writing can leave rules behind;
+                    // remains stays true while any matching rule is left.
                     dirSecurity = Directory.GetAccessControl(fullPath);
                     foreach (FileSystemAccessRule de in dirSecurity.GetAccessRules(true, true, typeof(NTAccount)))
                     {
                         if (de.IdentityReference.Value.CompareTo(ntAccount.ToString()) == 0)
                         {
-                            c = true;
+                            remains = true;
                             // deadlock counts each leftover matching rule, not each pass, so
                             // several leftovers in one pass can reach 5 sooner.
                             if (++deadlock == 5)
@@ -69,7 +69,7 @@ namespace DeleteEveryone
                         }
                     }
 
-                } while (c == true);
+                } while (remains == true);
 
                 return true;
             }
@@ -111,20 +111,20 @@ namespace DeleteEveryone
                     }
 
                     fileSecurity = info.GetAccessControl(AccessControlSections.All);
-                    bool c = false;
+                    bool remains = false;
                     foreach (FileSystemAccessRule de in fileSecurity.GetAccessRules(true, true, typeof(NTAccount)))
                     {
                         // Success needs no Allow rule for the account to hold any Write bit, so
-                        // c turns true while one still does.
+                        // remains turns true while one still does.
                         if (de.IdentityReference.Value.CompareTo(ntAccount.ToString()) == 0
                             && de.AccessControlType == AccessControlType.Allow
                             && ((de.FileSystemRights & FileSystemRights.Write) != 0))
                         {
-                            c = true;
+                            remains = true;
                         }
                     }
 
-                    if (c == false)
+                    if (remains == false)
                     {
                         return true;
                     }
