@@ -6,7 +6,7 @@ using Xunit;
 namespace DeleteEveryone.Tests
 {
     /// <summary>
-    /// Runs each job on paths made in a temporary folder; off Windows the mode after a call
+    /// Runs each method on paths made in a temporary folder; off Windows the mode after a call
     /// shows what it did (Everyone in the "other" bits, BUILTIN\Users in the "group" bits).
     /// </summary>
     public class ClassEveryoneTests : IDisposable
@@ -34,7 +34,7 @@ namespace DeleteEveryone.Tests
         /// The class's doc promises false on any exception, a missing path among them.
         /// </summary>
         [Fact]
-        public void EachJobReturnsFalseForMissingPath()
+        public void EachMethodReturnsFalseForMissingPath()
         {
             string missing = Path.Combine(folder, "missing");
 
